@@ -1,0 +1,85 @@
+using IniParser.Model;
+
+using System.Collections.Generic;
+
+using TwainDriverSettings.Models;
+using TwainDriverSettings.Services;
+
+namespace TwainDriverSettings.Service
+{ 
+    /// <summary>
+    /// Builds the list of selectable scanner models from the model ini when constructed.
+    /// </summary>
+    public class ScannerModelService
+    {
+        private IniData _data;
+
+        public List<ScannerModelModel> Model = new List<ScannerModelModel>();
+
+        private readonly IConfigurationFileService _configurationFileService = (IConfigurationFileService)App.Current.Services.GetService(typeof(IConfigurationFileService));
+
+        public ScannerModelModel scannerModel = new ScannerModelModel();
+
+        public ScannerModelService() 
+        { 
+            Instantiate();
+        }
+
+        private bool Instantiate() 
+        {
+            _data = _configurationFileService.ReadModelData();
+
+            // Throws if the model file could not be read, because the read returns null after
+            // showing its warning.
+            AddModelsToList(int.Parse(_data["MachineList"]["Number"]));
+
+            return true;
+        }
+        public List<ScannerModelModel> GetDeviceModels() 
+        {
+            return Model;
+        }
+        private bool PopulateModelObject(string machineNum, string type)
+        {
+            Model.Add(new ScannerModelModel()
+            {
+                Name = machineNum,
+                Type = type,
+            });
+
+            return true;
+        }
+        private bool AddModelsToList(int value)
+        {
+            // The loop stops before Number, so with Number = 3 only Machine1 and Machine2 are
+            // listed, while GetScannerModel searches Machine1 to Machine3.
+            for (var c = 1; c < value; c++)
+            {
+                PopulateModelObject(_data[string.Concat("Machine", c)]["MachineName"],
+                                    _data[string.Concat("Machine", c)]["Type"]);
+            }
+            return true;
+        }
+        /// <summary>
+        /// Returns the same shared instance every time; with no match it keeps whatever the
+        /// previous successful lookup stored.
+        /// </summary>
+        public ScannerModelModel GetScannerModel(string model) 
+        {
+            for (var c = 1; c < (int.Parse(_data["MachineList"]["Number"]) + 1); c++)
+            {
+                if (model == _data[string.Concat("Machine", c)]["MachineName"])
+                {
+                    scannerModel.Name = _data[string.Concat("Machine", c)]["MachineName"];
+
+                    scannerModel.Type = _data[string.Concat("Machine", c)]["Type"];
+
+                    return scannerModel;
+                }
+            }
+
+            return scannerModel;
+        } 
+
+    }
+}

@@ -1,0 +1,42 @@
+using System.Collections.ObjectModel;
+using TwainDriverSettings.Models;
+
+namespace TwainDriverSettings.Services
+{
+    internal interface IScannerService
+    {
+        /// <summary>
+        /// Call this before GetScanners so the collection holds the configured scanners.
+        /// </summary>
+        void LoadScanners();
+
+        ObservableCollection<ScannerModel> GetScanners();
+
+        bool CreateScanner(ScannerModel scanner);
+
+        bool UpdateScanner(ScannerModel scanner);
+
+        void DeleteScanner(ScannerModel scanner);
+
+        void SetDefaultScanner(ScannerModel scanner);
+
+        /// <summary>
+        /// Returns a name that avoids clashing with an existing one.
+        /// </summary>
+        string ChangeIfDuplicateName(string name, string existingName);
+
+        /// <summary>
+        /// With isUpdate set, the scanner's own current name is treated differently.
+        /// </summary>
+        bool CheckIfNameIsDuplicate(string name, bool isUpdate);
+
+        bool ReturnDirectoryPath();
+
+        /// <summary>
+        /// Stores the flag that ReturnDirectoryPath reads.
+        /// </summary>
+        bool UpdateDirectoryPath(bool directoryPath);
+
+        bool DirectoryPath { get; set; }
+    }
+}
