@@ -38,7 +38,7 @@ namespace Columbus
         public IAsyncEnumerable<Device> GetDevices(SNMPSettings snmpSettings, CancellationToken ct)
         {
             _logger.Information("Retrieving devices");
-            return AsyncEnumerable.CreateEnumerable(async @yield =>
+            return AsyncEnumerable.CreateEnumerable<Device>(async @yield =>
             {
                 try
                 {
@@ -150,7 +150,7 @@ namespace Columbus
             var v6BroadcastAddresses = GetIPv6BroadcastAddresses();
             var broadcastAddresses = v4BroadcastAddresses.Concat(v6BroadcastAddresses);
 
-            return AsyncEnumerable.CreateEnumerable(async @yield =>
+            return AsyncEnumerable.CreateEnumerable<NetworkDeviceInfo>(async @yield =>
             {
                 foreach (var broadcastAddress in broadcastAddresses)
                 {

@@ -1,10 +1,8 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using QuickScanTool.Exceptions;
 using QuickScanTool.Messages;
 using QuickScanTool.Utilities;
-using QuickScanToolModels.Device;
 using QuickScanToolModels.Dialog;
 using QuickScanToolModels.Profile;
 using QuickScanToolModels.Twain;
@@ -590,6 +588,7 @@ namespace QuickScanTool.ViewModels
                 Set(ref _ExposureValue, value);
                 // The slider's range object mirrors the integer step value and must already exist.
                 _ExposureRange.Value = (float)_ExposureValue;
+                ExposureRangeSettings();
                 SendHasChangesInProfileMessage();
             }
         }
@@ -3125,7 +3124,10 @@ namespace QuickScanTool.ViewModels
                 {
                     // The scan window receives the profile of the view model held by
                     // ViewModelLocator, not the local profile that was validated above.
-                    _dialogUtilities.ShowScanWindow(vm.GetProfile());
+                    if (_dialogUtilities.ShowScanWindow(vm.GetProfile()) != DialogResult.YES)
+                    {
+                        _dialogUtilities.ShowErrorMessageBoxDialog(Resource.ERR_SCAN_PROBLEM_OCCURRED);
+                    }
                     // After scanning, part of the profile is re-sent to the driver; see
                     // ReloadProfileAdvanceSettings with reloadAll false.
                     ReloadProfileAdvanceSettings(GetProfile(), false);

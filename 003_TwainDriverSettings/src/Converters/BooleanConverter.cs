@@ -1,7 +1,17 @@
+using System.Globalization;
+using System.Windows.Data;
+
 namespace TwainDriverSettings.Converters
 {
-    public class BooleanConverter
+    public class BooleanConverter : IValueConverter
     {
+        // Binds a "1"/"0" flag to a check box.
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => ConvertIntStringtoBoolString(value as string) == "True";
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            => ConvertBoolStringtoIntString(value?.ToString());
+
         /// <summary>
         /// Only the exact, case-sensitive "True" gives "1"; "true", null or anything else gives
         /// "0".

@@ -10,7 +10,7 @@ namespace TwainDriverSettings.Service
     /// <summary>
     /// Builds the list of selectable scanner models from the model ini when constructed.
     /// </summary>
-    public class ScannerModelService
+    public class ScannerModelService : IDeviceModelService
     {
         private IniData _data;
 
@@ -51,9 +51,8 @@ namespace TwainDriverSettings.Service
         }
         private bool AddModelsToList(int value)
         {
-            // The loop stops before Number, so with Number = 3 only Machine1 and Machine2 are
-            // listed, while GetScannerModel searches Machine1 to Machine3.
-            for (var c = 1; c < value; c++)
+            // Lists Machine1 to MachineN, N being Number, the same range GetScannerModel searches.
+            for (var c = 1; c <= value; c++)
             {
                 PopulateModelObject(_data[string.Concat("Machine", c)]["MachineName"],
                                     _data[string.Concat("Machine", c)]["Type"]);
@@ -80,6 +79,18 @@ namespace TwainDriverSettings.Service
 
             return scannerModel;
         } 
+
+        public ScannerModelModel GetDeviceModel(string model) => GetScannerModel(model);
+
+        public string GetDeviceType(string model) => Model.Find(m => m.Name == model)?.Type;
+
+        public bool IsDeviceSupported(string model) => GetDeviceType(model) != null;
+
+        public bool IsDeviceTwainUsb(string model) => GetDeviceType(model) == "USB";
+
+        public bool IsDeviceTwainNetwork(string model) => GetDeviceType(model) == "Network";
+
+        public bool IsDeviceTwainBox(string model) => GetDeviceType(model) == "Box";
 
     }
 }

@@ -52,7 +52,7 @@ public partial class AuthenticationViewModel : BaseViewModel, IClose
             Scanner.Auth = "0";
 
         // Box devices get Account forced to "0" and the account option disabled.
-        if (_deviceModelService.IsDeviceTwainBox(Scanner.Type))
+        if (_deviceModelService.IsDeviceTwainBox(Scanner.Model))
             DeviceIsBox();
         else
             IsAccountEnabled = true;

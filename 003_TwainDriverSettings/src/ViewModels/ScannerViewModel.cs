@@ -9,7 +9,6 @@ using Microsoft.Extensions.DependencyInjection;
 using TwainDriverSettings.Models;
 using TwainDriverSettings.Services;
 
-using LogManager;
 using TwainDriverSettings.Resources;
 using TwainDriverSettings.Messages;
 

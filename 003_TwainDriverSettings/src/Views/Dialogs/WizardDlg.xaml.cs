@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TwainDriverSettings.Messages;
-using TwainDriverSettings.MVVMUtilities;
 using TwainDriverSettings.Models;
 using TwainDriverSettings.Services;
 
