@@ -114,7 +114,7 @@ namespace TwainDriverSettings.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copyright.
+        ///   Looks up a localized string similar to Copyright {0}.
         /// </summary>
         public static string COPYRIGHT {
             get {
@@ -987,7 +987,7 @@ namespace TwainDriverSettings.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Version.
+        ///   Looks up a localized string similar to Version {0}.
         /// </summary>
         public static string VERSION {
             get {

@@ -141,6 +141,8 @@ public partial class NetworkDiscoveryViewModel : BaseViewModel, IClose
             IsPrivacyEnabled = IsPrivacyEnabled,
             Encryption = Encryption,
             PrivacyPassword = PrivacyPassword,
+            // SNMPv3 waits this long for each reply; 0 would end every wait at once.
+            Timeout = Columbus.SNMPV3DiscoveryService.DiscoveryTimeout,
         };
 
         try
