@@ -35,10 +35,11 @@ namespace QuickScanToolServices
             Directory.CreateDirectory(_folder);
         }
 
+        // Trimmed, as the profile file names are.
         public string FavoriteProfile
         {
-            get { return File.Exists(FavoriteFile) ? File.ReadAllText(FavoriteFile) : ""; }
-            set { File.WriteAllText(FavoriteFile, value ?? ""); }
+            get { return File.Exists(FavoriteFile) ? File.ReadAllText(FavoriteFile).Trim() : ""; }
+            set { File.WriteAllText(FavoriteFile, (value ?? "").Trim()); }
         }
 
         public List<string> GetDefaultProfilesName()

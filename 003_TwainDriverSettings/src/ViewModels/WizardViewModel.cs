@@ -82,6 +82,9 @@ public partial class WizardViewModel : BaseViewModel, IClose
         Scanner = scanner;
         originalName = scanner.Name;
         IsPrivate = (scanner.OldDirectory ?? scanner.NewDirectory) == "1";
+        // Filling the wizard checks no name yet: a new scanner's empty name is reported on typing,
+        // a location change or OK.
+        ClearErrors(nameof(Name));
         Name = scanner.Name;
         Model = scanner.Model;
         Address = scanner.Address;
