@@ -372,7 +372,7 @@ namespace Columbus
 
         /// <summary>
         /// Asynchronous model probe used by the sweep. When the timeout wins, the GetAsync task is
-        /// not cancelled and keeps running in the background.
+        /// cancelled, which closes its socket.
         /// </summary>
         private async Task<NetworkDeviceInfo> GetModelNameAsync(IPAddress address, int millisecondsTimeout)
         {
@@ -387,7 +387,8 @@ namespace Columbus
                         new ObjectIdentifier(1, 3, 6, 1, 4, 1, 1347, 43, 5, 1, 1, 1, 1))
                 };
 
-                var foundTask = Messenger.GetAsync(version, remote, community, variables);
+                using var cts = new CancellationTokenSource();
+                var foundTask = Messenger.GetAsync(version, remote, community, variables, cts.Token);
 
                 if (await Task.WhenAny(foundTask, Task.Delay(millisecondsTimeout)) == foundTask)
                 {
@@ -396,6 +397,8 @@ namespace Columbus
                     var foundModel = found.First().Data.ToString();
                     return new NetworkDeviceInfo { IPAddress = address.ToString(), ModelName = foundModel };
                 }
+                // The delay won: cancelling ends the request and closes its socket.
+                cts.Cancel();
             }
             catch (SocketException)
             {
@@ -429,7 +432,8 @@ namespace Columbus
                             new ObjectIdentifier(1, 3, 6, 1, 4, 1, 1347, 40, 43, 1, 1, 1, 1))
                     };
 
-                var foundTask = Messenger.GetAsync(version, remote, community, variables);
+                using var cts = new CancellationTokenSource();
+                var foundTask = Messenger.GetAsync(version, remote, community, variables, cts.Token);
 
                 if (await Task.WhenAny(foundTask, Task.Delay(millisecondsTimeout)) == foundTask)
                 {
@@ -437,6 +441,8 @@ namespace Columbus
                     _logger.Debug($"Received wifi support response: {address} - Finished {found.First().Data}");
                     return true;
                 }
+                // The delay won: cancelling ends the request and closes its socket.
+                cts.Cancel();
             }
             catch (SocketException)
             {
@@ -512,7 +518,8 @@ namespace Columbus
                     new Variable(new ObjectIdentifier(1, 3, 6, 1, 4, 1, 1347, 40, 10, 1, 1, 5, 1))
                 };
 
-                var foundTask = Messenger.GetAsync(version, remote, community, variables);
+                using var cts = new CancellationTokenSource();
+                var foundTask = Messenger.GetAsync(version, remote, community, variables, cts.Token);
 
                 if (await Task.WhenAny(foundTask, Task.Delay(millisecondsTimeout)) == foundTask)
                 {
@@ -521,6 +528,8 @@ namespace Columbus
                     var foundSerial = found.First().Data.ToString();
                     return foundSerial;
                 }
+                // The delay won: cancelling ends the request and closes its socket.
+                cts.Cancel();
             }
             catch (SocketException)
             {
@@ -553,7 +562,8 @@ namespace Columbus
                             new ObjectIdentifier(1, 3, 6, 1, 4, 1, 1347, 43, 5, 1, 1, 28, 1))
                     };
 
-                var foundTask = Messenger.GetAsync(version, remote, community, variables);
+                using var cts = new CancellationTokenSource();
+                var foundTask = Messenger.GetAsync(version, remote, community, variables, cts.Token);
 
                 if (await Task.WhenAny(foundTask, Task.Delay(millisecondsTimeout)) == foundTask)
                 {
@@ -562,6 +572,8 @@ namespace Columbus
                     var foundSerial = found.First().Data.ToString();
                     return foundSerial;
                 }
+                // The delay won: cancelling ends the request and closes its socket.
+                cts.Cancel();
             }
             catch (SocketException)
             {

@@ -145,9 +145,7 @@ namespace Columbus
                 }
                 catch (OperationCanceledException)
                 {
-                    // The template has an {IPAddress} placeholder but no argument is passed, so
-                    // the address is not filled in.
-                    _logger.Information("Cancelling discovery on {IPAddress}");
+                    _logger.Information("Cancelling discovery on {IPAddress}", address);
                 }
                 catch (SocketException sex)
                 {
@@ -1206,9 +1204,8 @@ namespace Columbus
             {
                 try
                 {
-                    // Each attempt gets a socket from receiver.GetSocket, and that socket is not
-                    // disposed here.
-                    var socket = receiver.GetSocket();
+                    // Each attempt gets a socket from receiver.GetSocket, disposed when the attempt ends.
+                    using var socket = receiver.GetSocket();
                     return request.GetResponse(millisecondsTimeout, receiver, socket);
                 }
                 catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
@@ -1243,7 +1240,7 @@ namespace Columbus
             {
                 try
                 {
-                    var socket = receiver.GetSocket();
+                    using var socket = receiver.GetSocket();
                     var requestTask = request.GetResponseAsync(receiver, socket);
                     if (requestTask == await Task.WhenAny(requestTask, Task.Delay(millisecondsTimeout)))
                     {

@@ -51,8 +51,15 @@ public class DiscoveryTests : IClassFixture<SnmpAgents>
         AssertBothAgents(await Discover(V3("sha256aes", "sha256", "aes")));
 
     [Fact]
-    public async Task WrongCommunityFindsNothing() =>
+    public async Task WrongCommunityFindsNothingAndLeavesNoSocketOpen()
+    {
+        static int OpenSockets() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(fd => fd.LinkTarget?.StartsWith("socket:") == true);
+        var before = OpenSockets();
+        // Both agents drop a request with a community they don't know, so both probes time out.
         Assert.Empty(await Discover(new SNMPSettings { IsV1V2 = true, ReadCommunity = "private" }));
+        await Task.Delay(200);
+        Assert.True(OpenSockets() <= before);
+    }
 
     [Fact]
     public async Task WrongPasswordFindsNothing() =>

@@ -235,16 +235,16 @@ namespace Lextm.SharpSnmpLib.Messaging
         }
 
         /// <summary>
-        /// As GetResponse, with no time limit.
+        /// As GetResponse, with no time limit; cancelling token ends the wait.
         /// </summary>
-        public static async Task<ISnmpMessage> GetResponseAsync(this ISnmpMessage request, IPEndPoint receiver, Socket socket)
+        public static async Task<ISnmpMessage> GetResponseAsync(this ISnmpMessage request, IPEndPoint receiver, Socket socket, CancellationToken token = default)
         {
-            await socket.ConnectAsync(receiver).ConfigureAwait(false);
-            await socket.SendAsync(request.ToBytes().AsMemory(), SocketFlags.None).ConfigureAwait(false);
+            await socket.ConnectAsync(receiver, token).ConfigureAwait(false);
+            await socket.SendAsync(request.ToBytes().AsMemory(), SocketFlags.None, token).ConfigureAwait(false);
             var buffer = new byte[65536];
             while (true)
             {
-                var response = Match(request, buffer, await socket.ReceiveAsync(buffer.AsMemory(), SocketFlags.None).ConfigureAwait(false));
+                var response = Match(request, buffer, await socket.ReceiveAsync(buffer.AsMemory(), SocketFlags.None, token).ConfigureAwait(false));
                 if (response != null)
                     return response;
             }
@@ -283,10 +283,10 @@ namespace Lextm.SharpSnmpLib.Messaging
             return Check(new GetRequestMessage(NextRequestId, version, community, variables).GetResponse(timeout, endpoint, socket), endpoint);
         }
 
-        public static async Task<IList<Variable>> GetAsync(VersionCode version, IPEndPoint endpoint, OctetString community, IList<Variable> variables)
+        public static async Task<IList<Variable>> GetAsync(VersionCode version, IPEndPoint endpoint, OctetString community, IList<Variable> variables, CancellationToken token)
         {
             using var socket = endpoint.GetSocket();
-            return Check(await new GetRequestMessage(NextRequestId, version, community, variables).GetResponseAsync(endpoint, socket).ConfigureAwait(false), endpoint);
+            return Check(await new GetRequestMessage(NextRequestId, version, community, variables).GetResponseAsync(endpoint, socket, token).ConfigureAwait(false), endpoint);
         }
 
         private static IList<Variable> Check(ISnmpMessage response, IPEndPoint endpoint)
