@@ -1238,12 +1238,12 @@ namespace QuickScanTool.ViewModels
             if (!IsConfigurationTWAINErrorCodeResultAccpetable(_twainSettingsServices.SetOriginalSizes(value)))
             {
                 // When the driver rejects the size while one of these two orientations is
-                // selected, the orientation is switched to PortraitLeftEdgeTop. Success is then
-                // reported without retrying the size, so the setter stores the rejected size.
+                // selected, the orientation is switched to PortraitLeftEdgeTop and the size is
+                // tried once more, so a size the driver still rejects is not stored.
                 if (OriginalOrientation == OriginalOrientation.PortraitTopEdgeTop || OriginalOrientation == OriginalOrientation.LandscapeLeftEdgeTop)
                 {
                     OriginalOrientation = OriginalOrientation.PortraitLeftEdgeTop;
-                    return true;
+                    return OriginalSizesSettings(value);
                 }
 
                 HandleShowInvalidConfigurationError();
@@ -2768,7 +2768,7 @@ namespace QuickScanTool.ViewModels
 
             var currentProfile = _profileServices.LoadProfile(ProfileName);
 
-            if(_profileServices.IsProfileDefault(ProfileName))
+            if(currentProfile != null && _profileServices.IsProfileDefault(ProfileName))
             {
                 var defaultProfile = new QuickScanToolModels.Profile.Profile();
                 // A built-in profile's original size is not taken from storage; it is A4 on a
@@ -2779,7 +2779,11 @@ namespace QuickScanTool.ViewModels
 
             // Specify each because constructor of Profile requires a certain order  
             // of the assignation of the atributes and the api is improper.
-            if (currentProfile == null) return;
+            if (currentProfile == null)
+            {
+                IsChangesFromReload = false;
+                return;
+            }
 
             Id = currentProfile.Id;
             FileName = currentProfile.FileName;
@@ -3237,7 +3241,14 @@ namespace QuickScanTool.ViewModels
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Jalrovik\\Quick Scan\\TempData");
             if (Directory.Exists(folder))
             {
-                Directory.Delete(folder, true);
+                try
+                {
+                    Directory.Delete(folder, true);
+                }
+                catch (IOException)
+                {
+                    // A file still open in the folder keeps it; closing goes on to the save prompt.
+                }
             }
 
             // Built-in status is taken from the name the profile was loaded under, not from the
@@ -3524,8 +3535,9 @@ namespace QuickScanTool.ViewModels
                 return;
 
             // C# does not allow await inside a lock body, so the prompt and the reload each take
-            // the shared lock separately. ReloadProfile runs on a thread-pool thread.
-            await Task.Run(() =>
+            // the shared lock separately. ReloadProfile runs on the UI thread, after the prompt, so
+            // it never interleaves with the setters that the window calls.
+            await App.Current.MainWindow.Dispatcher.InvokeAsync(() =>
             {
                 // new profile
                 lock (_selectProfileLock)

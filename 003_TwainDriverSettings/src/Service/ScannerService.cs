@@ -318,8 +318,9 @@ namespace TwainDriverSettings.Service
                 {
                     if (_data[string.Concat("Scanner", c)]["Pos"] == selectedScanner.Pos)
                     {
-                        // When the default is deleted, the default moves to the scanner now at Pos
-                        // 1 if the deleted one was at Pos 0, otherwise to the one just before it.
+                        // When the default is deleted, the default moves to the scanner that was at
+                        // Pos 1 if the deleted one was at Pos 0 (earlier slots already hold it as
+                        // 0), otherwise to the one just before it.
                         if (c == int.Parse(_data["Setting"]["DefaultUse"]))
                         {
                             if (selectedScanner.Pos == 0.ToString())
@@ -331,10 +332,12 @@ namespace TwainDriverSettings.Service
                                         break;
                                     }
 
-                                    if (_data[string.Concat("Scanner", m)]["Pos"] == 1.ToString())
+                                    if (_data[string.Concat("Scanner", m)]["Pos"] == (m < c ? 0 : 1).ToString())
                                     {
                                         
                                         _data["Setting"]["DefaultUse"] = m.ToString();
+
+                                        _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", m)]["Model"]);
 
                                         break;
                                     }
@@ -439,8 +442,8 @@ namespace TwainDriverSettings.Service
             }
         }
         /// <summary>
-        /// Appends (1), (2) and so on while the candidate name is found in later slots; a name
-        /// already used in an earlier slot is not checked again.
+        /// Appends (1), (2) and so on while the candidate name is found; each new candidate is
+        /// checked again from the first slot.
         /// </summary>
         public string ChangeIfDuplicateName(string Model, string directory)
         {
@@ -463,6 +466,8 @@ namespace TwainDriverSettings.Service
                     newName = Model + "(" + num + ")";
 
                     num++;
+
+                    c = 0;
                 }
 
             }

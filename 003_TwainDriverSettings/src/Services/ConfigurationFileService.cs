@@ -214,7 +214,8 @@ namespace TwainDriverSettings.Services
                 content = content[1..];
             }
 
-            string temp = FilePathsUtilities.SharedSubDirectoryPath + "plchldr.ini";
+            // The temporary file sits beside x, so a per-user file needs only its own folder.
+            string temp = Path.Combine(Path.GetDirectoryName(x), "plchldr.ini");
 
             // WriteAllText without an encoding writes UTF-8 with no BOM.
             File.WriteAllText(temp, content);

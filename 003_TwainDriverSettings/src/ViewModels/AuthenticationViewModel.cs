@@ -46,10 +46,10 @@ public partial class AuthenticationViewModel : BaseViewModel, IClose
     {
         Scanner = m.Value;
         InitializeProperties(m.Value);
-        // Runs after InitializeProperties, so only the model's Auth gets the "0" default; the
-        // Authentication property keeps the received value.
+        // Runs after InitializeProperties, so the "0" default goes to the Authentication property
+        // as well, and OK writes it back.
         if (Scanner.Auth == null || Scanner.Auth == string.Empty)
-            Scanner.Auth = "0";
+            Authentication = Scanner.Auth = "0";
 
         // Box devices get Account forced to "0" and the account option disabled.
         if (_deviceModelService.IsDeviceTwainBox(Scanner.Model))
@@ -240,13 +240,14 @@ public partial class AuthenticationViewModel : BaseViewModel, IClose
         InitializeScannerObject();
         WeakReferenceMessenger.Default.Send(new WizardMessage(Scanner));
 
-        WeakReferenceMessenger.Default.Unregister<AuthenticationMessage>(this);
+        WeakReferenceMessenger.Default.Unregister<WizardMessage>(this);
         Close.Invoke();
     }
 
     [RelayCommand]
     private void Cancel()
     {
+        WeakReferenceMessenger.Default.Unregister<WizardMessage>(this);
         Close.Invoke();
     }
     #endregion Commands
