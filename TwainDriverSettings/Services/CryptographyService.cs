@@ -8,7 +8,7 @@ namespace TwainDriverSettings.Services
     /// Wraps exported functions of a native library for string encryption and Base64; strings are
     /// passed to it as UTF-8 bytes.
     /// </summary>
-    public class CryptograpyService : ICryptographyService
+    public class CryptographyService : ICryptographyService
     {
         [DllImport(@"C:\Windows\twain_32\GARVIVEX\KmCryptLib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "Encrypt")]
         internal static extern IntPtr Encrypt(byte[] utf8str);

@@ -34,7 +34,7 @@ namespace TwainDriverSettings
             services.AddSingleton<IMetaDataService, MetaDataService>();
             services.AddSingleton<IConfigurationFileService, ConfigurationFileService>();
             services.AddSingleton<IScannerService, ScannerService>();
-            services.AddSingleton<ICryptographyService, CryptograpyService>();
+            services.AddSingleton<ICryptographyService, CryptographyService>();
             services.AddSingleton<IDialogService, DialogService>();
             services.AddSingleton<INetworkDiscoveryService, NetworkDiscoveryService>();
             services.AddSingleton<IDeviceModelService, ScannerModelService>();
