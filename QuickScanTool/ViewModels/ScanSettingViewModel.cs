@@ -2382,39 +2382,39 @@ namespace QuickScanTool.ViewModels
         {
             if (FileFormat == FileFormat.High_Compression_PDF)//[High Speed PDF]
             {
-                var aux = GetResolutions();
+                var resolutions = GetResolutions();
                 // Entries are matched by localized text, so display names must be unique per
                 // resolution. When an entry is absent, Find returns a default pair, Remove finds
                 // nothing and the call is a no-op.
-                aux.Remove(aux.Find(x => x.Value == Resolution.R400dpi.ToLocalizedString()));
-                aux.Remove(aux.Find(x => x.Value == Resolution.R600dpi.ToLocalizedString()));
-                aux.Remove(aux.Find(x => x.Value == Resolution.R1200dpi.ToLocalizedString()));
+                resolutions.Remove(resolutions.Find(x => x.Value == Resolution.R400dpi.ToLocalizedString()));
+                resolutions.Remove(resolutions.Find(x => x.Value == Resolution.R600dpi.ToLocalizedString()));
+                resolutions.Remove(resolutions.Find(x => x.Value == Resolution.R1200dpi.ToLocalizedString()));
 
-                Resolutions = aux;
+                Resolutions = resolutions;
                 // GetResolution falls back to the first driver-offered value when 300 dpi is not
                 // offered, and to the enum default when the driver offers none.
                 Resolution = GetResolution(Resolution.R300dpi);
 
-                var aux2 = new List<KeyValuePair<ImageQuality, string>>();
-                aux2.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Low, ImageQuality.Low.ToLocalizedString()));
+                var imageQualities = new List<KeyValuePair<ImageQuality, string>>();
+                imageQualities.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Low, ImageQuality.Low.ToLocalizedString()));
                 
-                ImageQualities = aux2;
+                ImageQualities = imageQualities;
                 ImageQuality = GetImageQuality(ImageQuality.Low);
             }
             else if (FileFormat == FileFormat.Microsoft_XPS)//XPS
             {
-                var aux = GetResolutions();
-                aux.Remove(aux.Find(x => x.Value == Resolution.R1200dpi.ToLocalizedString()));
+                var resolutions = GetResolutions();
+                resolutions.Remove(resolutions.Find(x => x.Value == Resolution.R1200dpi.ToLocalizedString()));
 
-                Resolutions = aux;
+                Resolutions = resolutions;
                 Resolution = GetResolution(Resolution.R300dpi);
 
-                var aux2 = new List<KeyValuePair<ImageQuality, string>>();
-                aux2.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Standard, ImageQuality.Standard.ToLocalizedString()));
-                aux2.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Low, ImageQuality.Low.ToLocalizedString()));
-                aux2.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Optimized, ImageQuality.Optimized.ToLocalizedString()));
+                var imageQualities = new List<KeyValuePair<ImageQuality, string>>();
+                imageQualities.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Standard, ImageQuality.Standard.ToLocalizedString()));
+                imageQualities.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Low, ImageQuality.Low.ToLocalizedString()));
+                imageQualities.Add(new KeyValuePair<ImageQuality, string>(ImageQuality.Optimized, ImageQuality.Optimized.ToLocalizedString()));
 
-                ImageQualities = aux2;
+                ImageQualities = imageQualities;
                 ImageQuality = GetImageQuality(ImageQuality.Low);
             }
             else
