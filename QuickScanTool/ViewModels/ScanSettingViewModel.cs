@@ -3064,10 +3064,10 @@ namespace QuickScanTool.ViewModels
 
             // This is true when the edited name differs from the loaded one. The comparison is
             // case-sensitive, so renaming "Scan" to "scan" counts as a change.
-            bool namesAreEqual = (string.Compare(OriginalFileName.ToString(), ProfileName.ToString()) != 0);
+            bool namesDiffer = (string.Compare(OriginalFileName.ToString(), ProfileName.ToString()) != 0);
 
 
-            if (!(areProfilesEquals) || (namesAreEqual != false))
+            if (!(areProfilesEquals) || (namesDiffer != false))
                 return true;
             return false;
         }
