@@ -3358,7 +3358,7 @@ namespace QuickScanTool.ViewModels
             _dialogUtilities.ShowNewProfileDialog(_profileServices.GetNextAvailableProfileName(""));
         }
 
-        private RelayCommand _saveProfileCommand;
+        private RelayCommand _saveAsProfileCommand;
 
         /// <summary>
         /// Gets the SaveAsProfileCommand.
@@ -3367,8 +3367,8 @@ namespace QuickScanTool.ViewModels
         {
             get
             {
-                return _saveProfileCommand
-                    ?? (_saveProfileCommand = new RelayCommand(
+                return _saveAsProfileCommand
+                    ?? (_saveAsProfileCommand = new RelayCommand(
                     () =>
                     {
                         ExecuteSaveAsProfileCommand();
