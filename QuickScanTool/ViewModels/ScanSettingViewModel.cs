@@ -2920,7 +2920,7 @@ namespace QuickScanTool.ViewModels
         /// </summary>
         public const string IsProfileDefaultPropertyName = "IsProfileDefault";
 
-        private bool _isProfileFull = false;
+        private bool _isProfileSlotsFull = false;
 
         private bool _isProfileDefault = false;
         
@@ -3257,7 +3257,7 @@ namespace QuickScanTool.ViewModels
 
             // A save is offered only when something changed, scanner settings are loaded, and the
             // profile is not a built-in one while every profile slot is full.
-            if (HasChangesInProfileSettings() && !(isDefaultProfile && _isProfileFull) && !IsSettingsEmpty())
+            if (HasChangesInProfileSettings() && !(isDefaultProfile && _isProfileSlotsFull) && !IsSettingsEmpty())
             {
                 var profile = GetProfile();
 
@@ -3491,7 +3491,7 @@ namespace QuickScanTool.ViewModels
 
                     // For a built-in profile with every profile slot full, no save is offered. The
                     // reload below replaces the edits.
-                    if (isDefaultProfile && !_isProfileFull)
+                    if (isDefaultProfile && !_isProfileSlotsFull)
                     {
                         newProfileName = _profileServices.GetNextAvailableProfileName("");
                         var result = _dialogUtilities.ShowSaveAsConfirmationDialog(string.Format(Resource.CONFIRMATION_SAVE_DEFAULT_PROFILE, newProfileName));
@@ -3564,10 +3564,10 @@ namespace QuickScanTool.ViewModels
                 case GenericActionMessage.FULLSLOTPROFILE:
                     // The slot state is tracked only from these messages and is read by the save
                     // prompts.
-                    _isProfileFull = true;
+                    _isProfileSlotsFull = true;
                     break;
                 case GenericActionMessage.VACANTSLOTPROFILE:
-                    _isProfileFull = false;
+                    _isProfileSlotsFull = false;
                     break;
                 case GenericActionMessage.STARTSCAN:
                     ExecuteStartScan();
