@@ -2555,19 +2555,19 @@ namespace QuickScanTool.ViewModels
             return true;
         }
 
-        public static bool HasInvalidFilenameCharacters(string str)
+        public static bool HasInvalidFilenameCharacters(string fileName)
         {
             // This is true when the text contains any of \ / : * ? < > " or |. A null string
             // throws rather than returning.
-            return !(!str.Contains("\\") && !str.Contains("/") && !str.Contains(":") && !str.Contains("*")
-                   && !str.Contains("?") && !str.Contains("<") && !str.Contains(">") && !str.Contains("\"")) || str.Contains("|");
+            return !(!fileName.Contains("\\") && !fileName.Contains("/") && !fileName.Contains(":") && !fileName.Contains("*")
+                   && !fileName.Contains("?") && !fileName.Contains("<") && !fileName.Contains(">") && !fileName.Contains("\"")) || fileName.Contains("|");
         }
 
-        public static bool HasInvalidDirectoryCharacters(string str)
+        public static bool HasInvalidDirectoryCharacters(string path)
         {
             // Unlike the file-name check, \ / and : are allowed here because folder paths need
             // them. The rejected set is * ? < > " and |.
-            return !(!str.Contains("*")&& !str.Contains("?")&& !str.Contains("<") && !str.Contains(">") && !str.Contains("\"")) || str.Contains("|");
+            return !(!path.Contains("*")&& !path.Contains("?")&& !path.Contains("<") && !path.Contains(">") && !path.Contains("\"")) || path.Contains("|");
         }
 
         public bool HasChangesInProfileName()
