@@ -3390,25 +3390,25 @@ namespace QuickScanTool.ViewModels
         private void ExecuteSaveProfileCommand()
         {
             bool openErrorWindow = false;
-            var errorTitle = "";
+            var errorMessage = "";
             // A blank name is rejected. A name already in use is rejected unless it is the
             // profile's own current name, compared case-insensitively.
             if (ProfileName is null || !(ProfileName.Trim().Length > 0))
             {
                 openErrorWindow = true;
-                errorTitle = Resource.ERR_PROFILE_NAME;
+                errorMessage = Resource.ERR_PROFILE_NAME;
             }
             else if (_profileServices.ProfileExists(ProfileName))
             {
                 if (!OriginalFileName.Equals(ProfileName,StringComparison.OrdinalIgnoreCase))
                 {
                     openErrorWindow = true;
-                    errorTitle = Resource.ERR_PROFILE_NAME_ALREADY_EXISTS;
+                    errorMessage = Resource.ERR_PROFILE_NAME_ALREADY_EXISTS;
                 }
             }
             if (openErrorWindow)
             {
-                _dialogUtilities.ShowErrorMessageBoxDialog(errorTitle);
+                _dialogUtilities.ShowErrorMessageBoxDialog(errorMessage);
             }
             else
             {
