@@ -587,7 +587,7 @@ namespace QuickScanTool.ViewModels
                 if (value >   3) value =  3;
                 Set(ref _ExposureValue, value);
                 // The slider's range object mirrors the integer step value and must already exist.
-                _ExposureRange.Value = (float)_ExposureValue;
+                _ExposureRange.Value = _ExposureValue;
                 ExposureRangeSettings();
                 SendHasChangesInProfileMessage();
             }
@@ -648,7 +648,7 @@ namespace QuickScanTool.ViewModels
                 if (value < -3) value = -3;
                 if (value >  3) value =  3;
                 Set(ref _ContrastValue, value);
-                _ContrastRange.Value = (float)_ContrastValue;
+                _ContrastRange.Value = _ContrastValue;
                 VerifyContrastSettings(ColorSettings.Monochrome);
                 SendHasChangesInProfileMessage();
             }
