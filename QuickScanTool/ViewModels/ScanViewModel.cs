@@ -104,8 +104,8 @@ namespace QuickScanTool.ViewModels
             BitmapSource result = new TransformedBitmap(page, transform);
             if (_profile.Crop && _profile.CropWidth > 0 && _profile.CropHeight > 0)
             {
-                double f = page.DpiX / TwainScanner.PreviewResolution;
-                var rect = Rect.Intersect(new Rect(_profile.CropX * f, _profile.CropY * f, _profile.CropWidth * f, _profile.CropHeight * f), new Rect(0, 0, result.PixelWidth, result.PixelHeight));
+                double scale = page.DpiX / TwainScanner.PreviewResolution;
+                var rect = Rect.Intersect(new Rect(_profile.CropX * scale, _profile.CropY * scale, _profile.CropWidth * scale, _profile.CropHeight * scale), new Rect(0, 0, result.PixelWidth, result.PixelHeight));
                 result = new CroppedBitmap(result, new Int32Rect((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height));
             }
             result.Freeze();
