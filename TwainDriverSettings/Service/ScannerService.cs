@@ -52,45 +52,45 @@ namespace TwainDriverSettings.Service
 
             // Scanner sections are numbered from 1 and scanned until the first missing Pos key;
             // deleted slots keep an empty Pos and are skipped but do not end the scan.
-            for (var c = 1; ; c++) 
+            for (var slot = 1; ; slot++) 
             {
-                if (_data[string.Concat("Scanner", c)]["Pos"] == null)
+                if (_data[string.Concat("Scanner", slot)]["Pos"] == null)
                 {
                     break;
                 }
-                if (_data[string.Concat("Scanner", c)]["Pos"] != "")
+                if (_data[string.Concat("Scanner", slot)]["Pos"] != "")
                 {
 
                     if (_directoryPath)
                     {
                         // Each scanner's connection and login settings live in its own def file,
                         // named by DefFile, in the matching sub directory.
-                        _subData = _ConfigurationFileService.ReadUserSpecificTwainDefFileData(_data[string.Concat("Scanner", c)]["DefFile"]);
+                        _subData = _ConfigurationFileService.ReadUserSpecificTwainDefFileData(_data[string.Concat("Scanner", slot)]["DefFile"]);
                     }
                     else
                     {
-                        _subData = _ConfigurationFileService.ReadSharedTwainDefFileData(_data[string.Concat("Scanner", c)]["DefFile"]);
+                        _subData = _ConfigurationFileService.ReadSharedTwainDefFileData(_data[string.Concat("Scanner", slot)]["DefFile"]);
                     }
 
                     // Entries are appended, so calling LoadScanners twice without clearing the
                     // collection lists each scanner twice.
                     scanner.Add(new ScannerModel
                     {
-                        Name = _cryptographyService.Base64Decode(_data[string.Concat("Scanner", c)]["Name"]),
+                        Name = _cryptographyService.Base64Decode(_data[string.Concat("Scanner", slot)]["Name"]),
 
-                        Model = _data[("Scanner" + c)]["Model"],
+                        Model = _data[("Scanner" + slot)]["Model"],
 
-                        Type = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", c)]["Model"]),
+                        Type = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", slot)]["Model"]),
 
-                        DefFile = _data[string.Concat("Scanner", c)]["DefFile"],
+                        DefFile = _data[string.Concat("Scanner", slot)]["DefFile"],
 
-                        Pos = _data[string.Concat("Scanner", c)]["Pos"],
+                        Pos = _data[string.Concat("Scanner", slot)]["Pos"],
 
-                        LastScan = _data[string.Concat("Scanner", c)]["LastScan"],
+                        LastScan = _data[string.Concat("Scanner", slot)]["LastScan"],
 
-                        ScanList = _data[string.Concat("Scanner", c)]["ScanList"],
+                        ScanList = _data[string.Concat("Scanner", slot)]["ScanList"],
 
-                        IsDefault = c.ToString() == _data["Setting"]["DefaultUse"] ? "✓" : "",
+                        IsDefault = slot.ToString() == _data["Setting"]["DefaultUse"] ? "✓" : "",
 
                         Unit = _subData["Contents"]["Unit"],
 
@@ -131,31 +131,31 @@ namespace TwainDriverSettings.Service
 
             // Reuses the first slot whose Name is missing or empty, so a deleted slot number is
             // filled again before new numbers are added.
-            for (var c = 1; ; c++)
+            for (var slot = 1; ; slot++)
             {
-                if (_data[string.Concat("Scanner", c)]["Name"] == null ||
-                    _data[string.Concat("Scanner", c)]["Name"] == "")
+                if (_data[string.Concat("Scanner", slot)]["Name"] == null ||
+                    _data[string.Concat("Scanner", slot)]["Name"] == "")
                 {
                     // Only the very first registration into an empty list becomes the default
                     // automatically.
-                    if (c == 1 & _data["Setting"]["RegNum"] == 0.ToString())
+                    if (slot == 1 & _data["Setting"]["RegNum"] == 0.ToString())
                     {
-                        _data["Setting"]["DefaultUse"] = c.ToString();
+                        _data["Setting"]["DefaultUse"] = slot.ToString();
                     }
 
-                    _data[string.Concat("Scanner", c)]["Name"] = _cryptographyService.Base64Encode(Scanner.Name);
+                    _data[string.Concat("Scanner", slot)]["Name"] = _cryptographyService.Base64Encode(Scanner.Name);
 
-                    _data[string.Concat("Scanner", c)]["Model"] = Scanner.Model;
+                    _data[string.Concat("Scanner", slot)]["Model"] = Scanner.Model;
 
-                    _data[string.Concat("Scanner", c)]["DefFile"] = string.Format(FilePathsUtilities.InitialDefFile, c);
+                    _data[string.Concat("Scanner", slot)]["DefFile"] = string.Format(FilePathsUtilities.InitialDefFile, slot);
 
                     // The new scanner goes to the end: its Pos is the current count, e.g. with
                     // RegNum 2 it gets Pos 2 and RegNum becomes 3.
-                    _data[string.Concat("Scanner", c)]["Pos"] = _data["Setting"]["RegNum"];
+                    _data[string.Concat("Scanner", slot)]["Pos"] = _data["Setting"]["RegNum"];
 
-                    _data[string.Concat("Scanner", c)]["LastScan"] = string.Concat("N_LSTSCN", c, ".xml");
+                    _data[string.Concat("Scanner", slot)]["LastScan"] = string.Concat("N_LSTSCN", slot, ".xml");
 
-                    _data[string.Concat("Scanner", c)]["ScanList"] = string.Concat("N_SCNLST", c, ".xml");
+                    _data[string.Concat("Scanner", slot)]["ScanList"] = string.Concat("N_SCNLST", slot, ".xml");
 
                     _data["Setting"]["RegNum"] = (int.Parse(_data["Setting"]["RegNum"]) + 1).ToString();
 
@@ -172,7 +172,7 @@ namespace TwainDriverSettings.Service
 
                     // Creates or truncates the def file; the handle must be closed before the ini
                     // writer opens the same path.
-                    using (System.IO.File.Create(filePath + string.Format(FilePathsUtilities.InitialDefFile, c)))
+                    using (System.IO.File.Create(filePath + string.Format(FilePathsUtilities.InitialDefFile, slot)))
                     {
                         _subData = new IniData();
                     }
@@ -203,11 +203,11 @@ namespace TwainDriverSettings.Service
 
                     if (Scanner.NewDirectory == "1") 
                     {
-                        _ConfigurationFileService.WriteUserSpecificTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, c), _subData);
+                        _ConfigurationFileService.WriteUserSpecificTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, slot), _subData);
                     }
                     else
                     {
-                        _ConfigurationFileService.WriteSharedTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, c), _subData);
+                        _ConfigurationFileService.WriteSharedTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, slot), _subData);
                     }
 
                     break;
@@ -234,17 +234,17 @@ namespace TwainDriverSettings.Service
 
             _data = Scanner.NewDirectory == "1" ? _ConfigurationFileService.ReadAppDataData() : _ConfigurationFileService.ReadPublicDocumentData();
 
-            for (var c = 1; ; c++)
+            for (var slot = 1; ; slot++)
             {
                 // The slot is found by Pos; a Pos not present in the file makes this loop run
                 // without end.
-                if (_data[string.Concat("Scanner", c)]["Pos"] == Scanner.Pos)
+                if (_data[string.Concat("Scanner", slot)]["Pos"] == Scanner.Pos)
                 {
-                    _data[string.Concat("Scanner", c)]["Name"] = _cryptographyService.Base64Encode(Scanner.Name);
+                    _data[string.Concat("Scanner", slot)]["Name"] = _cryptographyService.Base64Encode(Scanner.Name);
 
-                    _data[string.Concat("Scanner", c)]["Model"] = Scanner.Model;
+                    _data[string.Concat("Scanner", slot)]["Model"] = Scanner.Model;
 
-                    if (c.ToString() == _data["Setting"]["DefaultUse"])
+                    if (slot.ToString() == _data["Setting"]["DefaultUse"])
                     {
                         _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(Scanner.Model);
                     }
@@ -284,11 +284,11 @@ namespace TwainDriverSettings.Service
 
                     if (Scanner.NewDirectory == "1")
                     {
-                        _ConfigurationFileService.WriteUserSpecificTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, c), _subData);
+                        _ConfigurationFileService.WriteUserSpecificTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, slot), _subData);
                     }
                     else
                     {
-                        _ConfigurationFileService.WriteSharedTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, c), _subData);
+                        _ConfigurationFileService.WriteSharedTwainDefFileData(string.Format(FilePathsUtilities.InitialDefFile, slot), _subData);
                     }
 
                     break;
@@ -307,37 +307,37 @@ namespace TwainDriverSettings.Service
 
             string filePath = selectedScanner.OldDirectory == "1" ? FilePathsUtilities.UserSpecificSubDirectoryPath : FilePathsUtilities.SharedSubDirectoryPath;
 
-            for (var c = 1; ; c++)
+            for (var slot = 1; ; slot++)
             {
-                if (_data[string.Concat("Scanner", c)]["Pos"] == null)
+                if (_data[string.Concat("Scanner", slot)]["Pos"] == null)
                 {
                     break;
                 }
 
-                if (_data[string.Concat("Scanner", c)]["Pos"] != string.Empty)
+                if (_data[string.Concat("Scanner", slot)]["Pos"] != string.Empty)
                 {
-                    if (_data[string.Concat("Scanner", c)]["Pos"] == selectedScanner.Pos)
+                    if (_data[string.Concat("Scanner", slot)]["Pos"] == selectedScanner.Pos)
                     {
                         // When the default is deleted, the default moves to the scanner that was at
                         // Pos 1 if the deleted one was at Pos 0 (earlier slots already hold it as
                         // 0), otherwise to the one just before it.
-                        if (c == int.Parse(_data["Setting"]["DefaultUse"]))
+                        if (slot == int.Parse(_data["Setting"]["DefaultUse"]))
                         {
                             if (selectedScanner.Pos == 0.ToString())
                             {
-                                for (var m = 1; ; m++)
+                                for (var newDefaultSlot = 1; ; newDefaultSlot++)
                                 {
-                                    if (_data[string.Concat("Scanner", m)]["Pos"] == null)
+                                    if (_data[string.Concat("Scanner", newDefaultSlot)]["Pos"] == null)
                                     {
                                         break;
                                     }
 
-                                    if (_data[string.Concat("Scanner", m)]["Pos"] == (m < c ? 0 : 1).ToString())
+                                    if (_data[string.Concat("Scanner", newDefaultSlot)]["Pos"] == (newDefaultSlot < slot ? 0 : 1).ToString())
                                     {
                                         
-                                        _data["Setting"]["DefaultUse"] = m.ToString();
+                                        _data["Setting"]["DefaultUse"] = newDefaultSlot.ToString();
 
-                                        _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", m)]["Model"]);
+                                        _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", newDefaultSlot)]["Model"]);
 
                                         break;
                                     }
@@ -347,24 +347,24 @@ namespace TwainDriverSettings.Service
                             {
                                 // This search only ends on a match, so it runs without end if no
                                 // scanner has the previous Pos.
-                                for (var m = 1; ; m++)
+                                for (var newDefaultSlot = 1; ; newDefaultSlot++)
                                 {
-                                    if (_data[string.Concat("Scanner", m)]["Pos"] == (int.Parse(selectedScanner.Pos) - 1).ToString())
+                                    if (_data[string.Concat("Scanner", newDefaultSlot)]["Pos"] == (int.Parse(selectedScanner.Pos) - 1).ToString())
                                     {
-                                        _data["Setting"]["DefaultUse"] = m.ToString();
+                                        _data["Setting"]["DefaultUse"] = newDefaultSlot.ToString();
 
-                                        _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", m)]["Model"]);
+                                        _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", newDefaultSlot)]["Model"]);
 
                                         break;
                                     }
                                 }
                             }
 
-                            if (int.Parse(_data[string.Concat("Scanner", c)]["Pos"]) == int.Parse(selectedScanner.Pos) - 1)
+                            if (int.Parse(_data[string.Concat("Scanner", slot)]["Pos"]) == int.Parse(selectedScanner.Pos) - 1)
                             {
-                                _data["Setting"]["DefaultUse"] = c.ToString();
+                                _data["Setting"]["DefaultUse"] = slot.ToString();
 
-                                _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", c)]["Model"]);
+                                _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(_data[string.Concat("Scanner", slot)]["Model"]);
 
                                 break;
                             }
@@ -372,19 +372,19 @@ namespace TwainDriverSettings.Service
                         }
 
                         // The def file name is read before the slot is cleared below.
-                        System.IO.File.Delete(filePath + _data[string.Concat("Scanner", c)]["DefFile"]);
+                        System.IO.File.Delete(filePath + _data[string.Concat("Scanner", slot)]["DefFile"]);
 
-                        _data[string.Concat("Scanner", c)]["Name"] = string.Empty;
+                        _data[string.Concat("Scanner", slot)]["Name"] = string.Empty;
 
-                        _data[string.Concat("Scanner", c)]["Model"] = string.Empty;
+                        _data[string.Concat("Scanner", slot)]["Model"] = string.Empty;
 
-                        _data[string.Concat("Scanner", c)]["Pos"] = string.Empty;
+                        _data[string.Concat("Scanner", slot)]["Pos"] = string.Empty;
 
-                        _data[string.Concat("Scanner", c)]["DefFile"] = string.Empty;
+                        _data[string.Concat("Scanner", slot)]["DefFile"] = string.Empty;
 
-                        _data[string.Concat("Scanner", c)]["LastScan"] = string.Empty;
+                        _data[string.Concat("Scanner", slot)]["LastScan"] = string.Empty;
 
-                        _data[string.Concat("Scanner", c)]["ScanList"] = string.Empty;
+                        _data[string.Concat("Scanner", slot)]["ScanList"] = string.Empty;
 
                         // RegNum is the count of live scanners and must stay equal to the next Pos
                         // that CreateScanner hands out.
@@ -392,9 +392,9 @@ namespace TwainDriverSettings.Service
 
 
                     }
-                    else if (int.Parse(_data[string.Concat("Scanner", c)]["Pos"]) > int.Parse(selectedScanner.Pos))
+                    else if (int.Parse(_data[string.Concat("Scanner", slot)]["Pos"]) > int.Parse(selectedScanner.Pos))
                     {
-                        _data[string.Concat("Scanner", c)]["Pos"] = (int.Parse(_data[string.Concat("Scanner", c)]["Pos"]) - 1).ToString();
+                        _data[string.Concat("Scanner", slot)]["Pos"] = (int.Parse(_data[string.Concat("Scanner", slot)]["Pos"]) - 1).ToString();
                     }
                 }
 
@@ -415,13 +415,13 @@ namespace TwainDriverSettings.Service
         {
             _data = scanner.NewDirectory == "1" ? _ConfigurationFileService.ReadAppDataData() : _ConfigurationFileService.ReadPublicDocumentData();
 
-            for (var c = 1; ; c++)
+            for (var slot = 1; ; slot++)
             {
                 // Matches on the stored Base64 name, so scanner names are expected to be unique
                 // within one storage location.
-                if (_data[string.Concat("Scanner", c)]["Name"] == _cryptographyService.Base64Encode(scanner.Name))
+                if (_data[string.Concat("Scanner", slot)]["Name"] == _cryptographyService.Base64Encode(scanner.Name))
                 {
-                    _data["Setting"]["DefaultUse"] = c.ToString();
+                    _data["Setting"]["DefaultUse"] = slot.ToString();
 
                     _data["Setting"]["Type"] = _deviceModelService.GetDeviceType(scanner.Model);
 
@@ -453,13 +453,13 @@ namespace TwainDriverSettings.Service
 
             _data = directory == "1" ? _ConfigurationFileService.ReadAppDataData() : _ConfigurationFileService.ReadPublicDocumentData();
 
-            for (var c = 1; ; c++)
+            for (var slot = 1; ; slot++)
             {
-                if (_data[string.Concat("Scanner", c)]["Name"] == null )
+                if (_data[string.Concat("Scanner", slot)]["Name"] == null )
                 {
                     break;
                 }
-                if (_data[string.Concat("Scanner", c)]["Name"] == _cryptographyService.Base64Encode(newName))
+                if (_data[string.Concat("Scanner", slot)]["Name"] == _cryptographyService.Base64Encode(newName))
                 {
                     // The suffix is always added to the original name, e.g. "A" becomes "A(1)",
                     // then "A(2)", never "A(1)(1)".
@@ -467,7 +467,7 @@ namespace TwainDriverSettings.Service
 
                     num++;
 
-                    c = 0;
+                    slot = 0;
                 }
 
             }
@@ -479,13 +479,13 @@ namespace TwainDriverSettings.Service
         {
             _data = Directory ? _ConfigurationFileService.ReadAppDataData() : _ConfigurationFileService.ReadPublicDocumentData();
 
-            for (var c = 1; ; c++)
+            for (var slot = 1; ; slot++)
             {
-                if (_data[string.Concat("Scanner", c)]["Name"] == null)
+                if (_data[string.Concat("Scanner", slot)]["Name"] == null)
                 {
                     break;
                 }
-                if (_data[string.Concat("Scanner", c)]["Name"] == _cryptographyService.Base64Encode(Name))
+                if (_data[string.Concat("Scanner", slot)]["Name"] == _cryptographyService.Base64Encode(Name))
                 {
                     return true;
                 }
