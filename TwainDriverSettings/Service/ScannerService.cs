@@ -445,11 +445,11 @@ namespace TwainDriverSettings.Service
         /// Appends (1), (2) and so on while the candidate name is found; each new candidate is
         /// checked again from the first slot.
         /// </summary>
-        public string ChangeIfDuplicateName(string Model, string directory)
+        public string ChangeIfDuplicateName(string name, string directory)
         {
-            var num = 1;
+            var suffix = 1;
 
-            var newName = Model;
+            var newName = name;
 
             _data = directory == "1" ? _ConfigurationFileService.ReadAppDataData() : _ConfigurationFileService.ReadPublicDocumentData();
 
@@ -463,9 +463,9 @@ namespace TwainDriverSettings.Service
                 {
                     // The suffix is always added to the original name, e.g. "A" becomes "A(1)",
                     // then "A(2)", never "A(1)(1)".
-                    newName = Model + "(" + num + ")";
+                    newName = name + "(" + suffix + ")";
 
-                    num++;
+                    suffix++;
 
                     slot = 0;
                 }

@@ -23,12 +23,12 @@ namespace TwainDriverSettings.Services
         /// <summary>
         /// Returns a name that avoids clashing with an existing one.
         /// </summary>
-        string ChangeIfDuplicateName(string name, string existingName);
+        string ChangeIfDuplicateName(string name, string directory);
 
         /// <summary>
-        /// With isUpdate set, the scanner's own current name is treated differently.
+        /// With directory set, the per-user list is searched, otherwise the shared one.
         /// </summary>
-        bool CheckIfNameIsDuplicate(string name, bool isUpdate);
+        bool CheckIfNameIsDuplicate(string name, bool directory);
 
         bool ReturnDirectoryPath();
 
