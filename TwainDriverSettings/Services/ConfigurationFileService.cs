@@ -196,13 +196,13 @@ namespace TwainDriverSettings.Services
         /// <summary>
         /// Removes the BOM from an ini file so that it is encoded in UTF8 without BOM.
         /// </summary>
-        public bool RemoveBOM(string x)
+        public bool RemoveBOM(string filePath)
         {
 
 
             string content;
 
-            using (var reader = new StreamReader(x, Encoding.UTF8))
+            using (var reader = new StreamReader(filePath, Encoding.UTF8))
             {
                 content = reader.ReadToEnd();
             }
@@ -214,17 +214,17 @@ namespace TwainDriverSettings.Services
                 content = content[1..];
             }
 
-            // The temporary file sits beside x, so a per-user file needs only its own folder.
-            string temp = Path.Combine(Path.GetDirectoryName(x), "plchldr.ini");
+            // The temporary file sits beside the file, so a per-user file needs only its own folder.
+            string temp = Path.Combine(Path.GetDirectoryName(filePath), "plchldr.ini");
 
             // WriteAllText without an encoding writes UTF-8 with no BOM.
             File.WriteAllText(temp, content);
 
             // The file is deleted before the move, so a failure between the two leaves only the
             // temporary file.
-            File.Delete(x);
+            File.Delete(filePath);
 
-            File.Move(temp, x);
+            File.Move(temp, filePath);
 
             // Always returns false even when the rewrite succeeds; callers ignore the result.
             return false;
