@@ -20,14 +20,14 @@ public class DialogService : IDialogService
     {
     }
 
-    public void DisplayWizard(ScannerModel x)
+    public void DisplayWizard(ScannerModel scanner)
     {
         win = App.Current.Services.GetService<WizardDlg>();
         win.Owner = App.Current.MainWindow;
 
         // The messenger only reaches recipients registered at send time, so this send must follow
         // the GetService call that builds the dialog.
-        WeakReferenceMessenger.Default.Send(new MainWindowMessage(x));
+        WeakReferenceMessenger.Default.Send(new MainWindowMessage(scanner));
 
         // ShowDialog blocks until the dialog closes.
         win?.ShowDialog();
@@ -40,33 +40,33 @@ public class DialogService : IDialogService
         win?.ShowDialog();
     }
 
-    public void DisplayAuthentication(ScannerModel x)
+    public void DisplayAuthentication(ScannerModel scanner)
     {
         win = App.Current.Services.GetService<AuthenticationDlg>();
         win.Owner = Application.Current.MainWindow;
 
-        WeakReferenceMessenger.Default.Send(new WizardMessage(x));
+        WeakReferenceMessenger.Default.Send(new WizardMessage(scanner));
 
         win?.ShowDialog();
     }
 
-    public void DisplayNetworkDiscovery(ScannerModel x)
+    public void DisplayNetworkDiscovery(ScannerModel scanner)
     {
         win = App.Current.Services.GetService<NetworkDiscoveryDlg>();
         win.Owner = Application.Current.MainWindow;
 
-        WeakReferenceMessenger.Default.Send(new WizardMessage(x));
+        WeakReferenceMessenger.Default.Send(new WizardMessage(scanner));
 
         win?.ShowDialog();
     }
 
-    public void DisplayConfirmation(ConfirmType x, ScannerModel y)
+    public void DisplayConfirmation(ConfirmType confirmType, ScannerModel scanner)
     {
         win = App.Current.Services.GetService<ConfirmationDlg>();
         win.Owner = Application.Current.MainWindow;
         // The type is sent before the profile, and both arrive before the dialog shows.
-        WeakReferenceMessenger.Default.Send(new ConfirmationMessage(x));
-        WeakReferenceMessenger.Default.Send(new ConfirmationDataMessage(y));
+        WeakReferenceMessenger.Default.Send(new ConfirmationMessage(confirmType));
+        WeakReferenceMessenger.Default.Send(new ConfirmationDataMessage(scanner));
         win?.ShowDialog();
     }
 }
