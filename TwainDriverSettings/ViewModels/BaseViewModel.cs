@@ -59,11 +59,11 @@ namespace TwainDriverSettings.ViewModels
         //Data Validation
         #region dataval
 
-        public static ValidationResult ValidateNullField(string x, ValidationContext context)
+        public static ValidationResult ValidateNullField(string value, ValidationContext context)
         {
 
             // Null and empty strings both fail validation. Whitespace-only text passes.
-            if (string.IsNullOrEmpty(x))
+            if (string.IsNullOrEmpty(value))
             {
 
                 return new ValidationResult(Resource.ERR_REQUIRED);
