@@ -39,23 +39,23 @@ namespace TwainDriverSettings.Service
         {
             return Model;
         }
-        private bool PopulateModelObject(string machineNum, string type)
+        private bool PopulateModelObject(string machineName, string type)
         {
             Model.Add(new ScannerModelModel()
             {
-                Name = machineNum,
+                Name = machineName,
                 Type = type,
             });
 
             return true;
         }
-        private bool AddModelsToList(int value)
+        private bool AddModelsToList(int machineCount)
         {
             // Lists Machine1 to MachineN, N being Number, the same range GetScannerModel searches.
-            for (var c = 1; c <= value; c++)
+            for (var machine = 1; machine <= machineCount; machine++)
             {
-                PopulateModelObject(_data[string.Concat("Machine", c)]["MachineName"],
-                                    _data[string.Concat("Machine", c)]["Type"]);
+                PopulateModelObject(_data[string.Concat("Machine", machine)]["MachineName"],
+                                    _data[string.Concat("Machine", machine)]["Type"]);
             }
             return true;
         }
@@ -65,13 +65,13 @@ namespace TwainDriverSettings.Service
         /// </summary>
         public ScannerModelModel GetScannerModel(string model) 
         {
-            for (var c = 1; c < (int.Parse(_data["MachineList"]["Number"]) + 1); c++)
+            for (var machine = 1; machine < (int.Parse(_data["MachineList"]["Number"]) + 1); machine++)
             {
-                if (model == _data[string.Concat("Machine", c)]["MachineName"])
+                if (model == _data[string.Concat("Machine", machine)]["MachineName"])
                 {
-                    scannerModel.Name = _data[string.Concat("Machine", c)]["MachineName"];
+                    scannerModel.Name = _data[string.Concat("Machine", machine)]["MachineName"];
 
-                    scannerModel.Type = _data[string.Concat("Machine", c)]["Type"];
+                    scannerModel.Type = _data[string.Concat("Machine", machine)]["Type"];
 
                     return scannerModel;
                 }
