@@ -21,14 +21,14 @@ namespace TwainDriverSettings.Views.Dialogs
         {
             InitializeComponent();
             
-            Loaded += MainWindow_Loaded;
+            Loaded += Window_Loaded;
         }
 
         /// <summary>
         /// A DataContext that is not IClose cannot close the dialog; the window then closes only by
         /// its own means.
         /// </summary>
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             if (DataContext is IClose context)
             {

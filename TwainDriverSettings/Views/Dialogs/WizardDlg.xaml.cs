@@ -17,14 +17,14 @@ namespace TwainDriverSettings.Views.Dialogs
         {
             InitializeComponent();
 
-            Loaded += MainWindow_Loaded;
+            Loaded += Window_Loaded;
         }
 
         /// <summary>
         /// Wired on Loaded so the caller's DataContext is already set; without IClose the view
         /// model cannot close the dialog.
         /// </summary>
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             if (DataContext is IClose context)
             {
