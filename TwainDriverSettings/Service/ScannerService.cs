@@ -522,7 +522,7 @@ namespace TwainDriverSettings.Service
                 _data["Setting"]["Path"] = "1";
             }
 
-            _ConfigurationFileService.WriteReadConfigurationPathSettingFile(_data);
+            _ConfigurationFileService.WriteConfigurationPathSettingFile(_data);
 
             return true;
 

@@ -29,7 +29,7 @@ namespace TwainDriverSettings.Services
 
             return data; 
         }
-        public bool WriteReadConfigurationPathSettingFile(IniData data)
+        public bool WriteConfigurationPathSettingFile(IniData data)
         {
             var configfileParser = new FileIniDataParser();
 

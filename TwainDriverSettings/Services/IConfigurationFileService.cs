@@ -35,6 +35,6 @@ namespace TwainDriverSettings.Services
         /// <summary>
         /// Reports by its result whether the write succeeded.
         /// </summary>
-        bool WriteReadConfigurationPathSettingFile(IniData data);
+        bool WriteConfigurationPathSettingFile(IniData data);
     }
 }
