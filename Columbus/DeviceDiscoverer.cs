@@ -108,9 +108,9 @@ namespace Columbus
             ManagementObjectCollection collection;
             // The searcher can be disposed once Get returns; the returned collection is disposed
             // separately after enumeration.
-            using (var device = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
             {
-                collection = device.Get();
+                collection = searcher.Get();
             }
 
             using (collection)
