@@ -149,7 +149,7 @@ namespace Columbus
                         var udpReceiveResult = await ReceiveAsync(address, udpClient, millisecondsTimeout, ct);
 
                         // End of the line
-                        if (udpReceiveResult.RemoteEndPoint.Port == 8)
+                        if (udpReceiveResult.RemoteEndPoint.Port == UnusedPort)
                         {
                             // The marker ends the stream. A real sender on port 8 would also end
                             // it.
