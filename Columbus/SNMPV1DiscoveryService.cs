@@ -155,7 +155,7 @@ namespace Columbus
                             // it.
                             yield.Break();
                         }
-                        var endpoint = udpReceiveResult.RemoteEndPoint.Address;
+                        var remoteAddress = udpReceiveResult.RemoteEndPoint.Address;
                         var modelName = "";
                         var serialNumber = "";
                         var isWifiSupported = false;
@@ -170,27 +170,27 @@ namespace Columbus
                         // name or serial number still yields a device with null fields.
                         try
                         {
-                            modelName = GetModelName(endpoint, millisecondsTimeout).ModelName;
-                            hostName = GetHostName(endpoint, millisecondsTimeout);
-                            serialNumber = GetSerialNumber(endpoint, millisecondsTimeout);
-                            isWifiSupported = await IsWifiSupported(endpoint, millisecondsTimeout);
+                            modelName = GetModelName(remoteAddress, millisecondsTimeout).ModelName;
+                            hostName = GetHostName(remoteAddress, millisecondsTimeout);
+                            serialNumber = GetSerialNumber(remoteAddress, millisecondsTimeout);
+                            isWifiSupported = await IsWifiSupported(remoteAddress, millisecondsTimeout);
                         }
                         catch
                         {
-                            _logger.Warning($"Unable to get modelname for endpoint {endpoint}, this is not a printing device");
+                            _logger.Warning($"Unable to get modelname for endpoint {remoteAddress}, this is not a printing device");
                             continue;
                         }
 
                         // A device is reported only when it returns a non-empty model name.
                         if (string.IsNullOrEmpty(modelName))
                         {
-                            _logger.Warning($"I found a probable device but it doesn't have a name {endpoint}");
+                            _logger.Warning($"I found a probable device but it doesn't have a name {remoteAddress}");
                         }
                         else
                         {
                             await yield.ReturnAsync(new NetworkDeviceInfo
                             {
-                                IPAddress = endpoint.ToString(),
+                                IPAddress = remoteAddress.ToString(),
                                 HostName = hostName,
                                 ModelName = modelName,
                                 SerialNumber = serialNumber,
@@ -352,8 +352,8 @@ namespace Columbus
 
                 var found = Messenger.Get(version, remote, community, variables, millisecondsTimeout);
                 _logger.Debug($"Received host name response: {address} - Finished {found.First().Data}");
-                var foundModel = found.First().Data.ToString();
-                return foundModel;
+                var foundHostName = found.First().Data.ToString();
+                return foundHostName;
             }
             catch (SocketException)
             {
@@ -525,8 +525,8 @@ namespace Columbus
                 {
                     var found = await foundTask;
                     _logger.Debug($"Received hostname response: {address} - Finished {found.First().Data}");
-                    var foundSerial = found.First().Data.ToString();
-                    return foundSerial;
+                    var foundHostName = found.First().Data.ToString();
+                    return foundHostName;
                 }
                 // The delay won: cancelling ends the request and closes its socket.
                 cts.Cancel();
