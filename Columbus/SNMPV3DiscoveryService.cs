@@ -38,8 +38,7 @@ namespace Columbus
         public const int DiscoveryTimeout = 3000; // In milliseconds
         private SNMPSettings _snmpSettings;
         /// <summary>
-        /// The model name object. Requests for the model name are built from this value, and
-        /// ReceiveAllAsync uses the same numbers written out inline.
+        /// The model name object. Requests for the model name are built from this value.
         /// </summary>
         public uint[] OID_MODELNAME = new uint[] { 1, 3, 6, 1, 4, 1, 1347, 43, 5, 1, 1, 1, 1 }; // 1.3.6.1.4.1.1347.43.5.1.1.1.1
         /// <summary>
@@ -273,7 +272,7 @@ namespace Columbus
                                 // Request for model name
                                 IList<Variable> getVariables = new List<Variable>
                                 {
-                                    new Variable(new ObjectIdentifier(new uint[] { 1, 3, 6, 1, 4, 1, 1347, 43, 5, 1, 1, 1, 1 }))
+                                    new Variable(new ObjectIdentifier(OID_MODELNAME))
                                 };
 
                                 // These defaults mean no authentication and no privacy. They
