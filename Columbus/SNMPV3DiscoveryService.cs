@@ -123,14 +123,14 @@ namespace Columbus
 
                     using (var udpClient = new UdpClient(address.AddressFamily))
                     {
-                        var localEP = new IPEndPoint(address, UDPPort);
+                        var groupEndPoint = new IPEndPoint(address, UDPPort);
 
                         // Broadcast permission is switched on so the send is not refused when the
                         // destination is a broadcast or group address.
                         udpClient.EnableBroadcast = true;
 
                         var requestBytes = broadcastRequest.ToBytes();
-                        await udpClient.SendAsync(requestBytes, requestBytes.Length, localEP);
+                        await udpClient.SendAsync(requestBytes, requestBytes.Length, groupEndPoint);
 
                         // Wait response datagram
                         await ReceiveAllAsync(address, broadcastRequest, udpClient, ct).ForEachAsync(async device =>
@@ -1282,13 +1282,13 @@ namespace Columbus
                 // another UDP client to broadcast
                 using (var client = new UdpClient(address.AddressFamily))
                 {
-                    var localEndPoint = new IPEndPoint(address, UDPPort);
+                    var remoteEndPoint = new IPEndPoint(address, UDPPort);
                     // when you reuse the same socket to send broadcast for multiple times
                     // e.g. broadcasting on both 192.168.12.255:161 and 10.0.0.255:161, socket IOException would be raised.
                     client.EnableBroadcast = true;
 
                     var requestBytes = broadcastRequest.ToBytes();
-                    await client.SendAsync(requestBytes, requestBytes.Length, localEndPoint);
+                    await client.SendAsync(requestBytes, requestBytes.Length, remoteEndPoint);
 
                     // Wait response datagram
                     return await ReceiveOneAsync(address, broadcastRequest, client, ct);
@@ -1319,13 +1319,13 @@ namespace Columbus
                 // another UDP client to broadcast
                 using (var client = new UdpClient(address.AddressFamily))
                 {
-                    var localEndPoint = new IPEndPoint(address, UDPPort);
+                    var remoteEndPoint = new IPEndPoint(address, UDPPort);
                     // when you reuse the same socket to send broadcast for multiple times
                     // e.g. broadcasting on both 192.168.12.255:161 and 10.0.0.255:161, socket IOException would be raised.
                     client.EnableBroadcast = true;
 
                     var requestBytes = broadcastRequest.ToBytes();
-                    await client.SendAsync(requestBytes, requestBytes.Length, localEndPoint);
+                    await client.SendAsync(requestBytes, requestBytes.Length, remoteEndPoint);
 
                     // Wait response datagram
                     return await ReceiveWifiSupportedAsync(address, broadcastRequest, client, ct);
@@ -1357,13 +1357,13 @@ namespace Columbus
                 // another UDP client to broadcast
                 using (var client = new UdpClient(address.AddressFamily))
                 {
-                    var localEndPoint = new IPEndPoint(address, UDPPort);
+                    var remoteEndPoint = new IPEndPoint(address, UDPPort);
                     // when you reuse the same socket to send broadcast for multiple times
                     // e.g. broadcasting on both 192.168.12.255:161 and 10.0.0.255:161, socket IOException would be raised.
                     client.EnableBroadcast = true;
 
                     var requestBytes = broadcastRequest.ToBytes();
-                    await client.SendAsync(requestBytes, requestBytes.Length, localEndPoint);
+                    await client.SendAsync(requestBytes, requestBytes.Length, remoteEndPoint);
 
                     // Wait response datagram
                     return await ReceiveHostNameAsync(address, broadcastRequest, client, ct);
@@ -1394,13 +1394,13 @@ namespace Columbus
                 // another UDP client to broadcast
                 using (var client = new UdpClient(address.AddressFamily))
                 {
-                    var localEndPoint = new IPEndPoint(address, UDPPort);
+                    var remoteEndPoint = new IPEndPoint(address, UDPPort);
                     // when you reuse the same socket to send broadcast for multiple times
                     // e.g. broadcasting on both 192.168.12.255:161 and 10.0.0.255:161, socket IOException would be raised.
                     client.EnableBroadcast = true;
 
                     var requestBytes = broadcastRequest.ToBytes();
-                    await client.SendAsync(requestBytes, requestBytes.Length, localEndPoint);
+                    await client.SendAsync(requestBytes, requestBytes.Length, remoteEndPoint);
 
                     // Wait response datagram
                     return await ReceiveSerialNumberAsync(address, broadcastRequest, client, ct);
