@@ -217,14 +217,14 @@ namespace Columbus
                 var addresses = GetAllAddresses(address);
                 var tasks = new List<Task<NetworkDeviceInfo>>();
 
-                foreach (var ad in addresses)
+                foreach (var hostAddress in addresses)
                 {
                     if (ct.IsCancellationRequested)
                     {
                         yield.Break();
                     }
 
-                    var task = GetModelNameAsync(ad, millisecondsTimeout);
+                    var task = GetModelNameAsync(hostAddress, millisecondsTimeout);
                     tasks.Add(task);
                 }
 

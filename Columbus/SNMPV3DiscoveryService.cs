@@ -174,14 +174,14 @@ namespace Columbus
             {
                 var allAddresses = GetAllAddresses(address);
                 var tasks = new List<Task<NetworkDeviceInfo>>();
-                foreach (var allAddress in allAddresses)
+                foreach (var hostAddress in allAddresses)
                 {
                     if (ct.IsCancellationRequested)
                         yield.Break();
 
                     // Every probe is started before any is awaited, so up to 254 UDP sockets can
                     // be open at the same time. Each is bounded by _snmpSettings.Timeout.
-                    var task = GetModelNameAsync(allAddress, broadcastRequest, ct);
+                    var task = GetModelNameAsync(hostAddress, broadcastRequest, ct);
 
                     tasks.Add(task);
                 }
@@ -1172,12 +1172,12 @@ namespace Columbus
         {
             try
             {
-                var task = udpClient.ReceiveAsync();
-                // Task.WhenAny returns whichever task finished first. Comparing it with task tells
+                var receiveTask = udpClient.ReceiveAsync();
+                // Task.WhenAny returns whichever task finished first. Comparing it with receiveTask tells
                 // a real receive apart from the delay expiring.
-                if (task == await Task.WhenAny(task, Task.Delay(millisecondsTimeout)))
+                if (receiveTask == await Task.WhenAny(receiveTask, Task.Delay(millisecondsTimeout)))
                 {
-                    return await task;
+                    return await receiveTask;
                 }
             }
             catch (SocketException)
@@ -1422,7 +1422,7 @@ namespace Columbus
 
         private IEnumerable<IPAddress> GetAllAddresses(IPAddress ipInfo)
         {
-            var hs = new HashSet<IPAddress>();
+            var addresses = new HashSet<IPAddress>();
 
             var ip = ipInfo.ToString();
             var split = ip.Split('.');
@@ -1430,14 +1430,14 @@ namespace Columbus
             {
                 var generatedIP = $"{split[0]}.{split[1]}.{split[2]}.{i}";
 
-                hs.Add(IPAddress.Parse(generatedIP));
+                addresses.Add(IPAddress.Parse(generatedIP));
             }
 
             // Removes the address that was passed in, so the scan does not probe that host. The
             // HashSet makes this a value comparison, and it also drops any duplicates.
-            hs.Remove(ipInfo);
+            addresses.Remove(ipInfo);
 
-            return hs;
+            return addresses;
         }
 
     }
